@@ -19,9 +19,9 @@ namespace DrvInstall
       Console.WriteLine("Installing Torsara drivers...");
       // Repair plus force gives 0x1 | 0x4 = 5.
       UInt32 flag = DRIVER_PACKAGE_REPAIR | DRIVER_PACKAGE_FORCE;
-      // Stays 0 when the inf file is missing or an exception occurs, so status 0 alone does not
-      // show that the driver was installed.
-      UInt32 pri = 0;
+      // Stays UInt32.MaxValue, which no DriverPackagePreinstall status shares, when the inf file is
+      // missing or an exception occurs, so status 0 means the driver package was preinstalled.
+      UInt32 pri = UInt32.MaxValue;
 
       StreamWriter LogFile = null;
       try
@@ -31,9 +31,9 @@ namespace DrvInstall
         string LogPath = Path.Combine(exeDir, "DrvInst.log");
         LogFile = new StreamWriter(LogPath);
         string cfgpth = Path.Combine(exeDir, "InstallData.xml");
-        // A missing settings file gives null, and so does a failed read. The next line then
-        // throws, the catch logs the message, and the status stays 0.
-        InstallData data = (InstallData)DeSerializeXml(cfgpth, typeof(InstallData));
+        // A missing settings file gives null, and so does a failed read: InstallData's defaults
+        // then apply.
+        InstallData data = (InstallData)DeSerializeXml(cfgpth, typeof(InstallData)) ?? new InstallData();
         // If InfFile holds a rooted path, Path.Combine returns it unchanged rather than a path
         // beside the program.
         DrvPath = Path.Combine(exeDir, data.InfFile);
